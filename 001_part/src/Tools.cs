@@ -1,0 +1,34 @@
+public static class Tools
+{
+    public static byte[] SumByteArray(byte[] array, int input)
+    {
+        try
+        {
+            // Reverses the caller's array in place so BitConverter, on a little-endian host, reads
+            // it as big-endian.
+            System.Array.Reverse(array);
+            if (array.Length == 2)
+            {
+                int value = System.BitConverter.ToInt16(array, 0);
+                value += input;
+                // The cast wraps: bytes FF FF plus 1 become 00 00.
+                array = System.BitConverter.GetBytes((short)value);
+            }
+            else
+            {
+                int value = System.BitConverter.ToInt32(array, 0);
+                value += input;
+                array = System.BitConverter.GetBytes(value);
+            }
+            System.Array.Reverse(array);
+        }
+        catch { }
+        return array;
+    }
+
+    public static string ByteToString(byte[] bytes)
+    {
+        string hex = System.BitConverter.ToString(bytes);
+        return hex.Replace("-", " ");
+    }
+}

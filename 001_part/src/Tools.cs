@@ -4,8 +4,9 @@ public static class Tools
     {
         try
         {
-            // Reverses the caller's array in place so BitConverter, on a little-endian host, reads
-            // it as big-endian.
+            // Reverses a copy, leaving the caller's array as it was, so BitConverter, on a
+            // little-endian host, reads it as big-endian.
+            array = (byte[])array.Clone();
             System.Array.Reverse(array);
             if (array.Length == 2)
             {

@@ -60,7 +60,7 @@ namespace Logging
                     // The file name comes from the current culture's short date with "/" replaced
                     // by ".", so one file per day; other separators are kept as the culture gives
                     // them.
-                    String path = logFolder + @"\log_" + DateTime.Today.Date.ToShortDateString().Replace(@"/", @".") + ".txt";
+                    String path = Path.Combine(logFolder, "log_" + DateTime.Today.Date.ToShortDateString().Replace(@"/", @".") + ".txt");
                     bool fileExisted = File.Exists(path);
                     StreamWriter w = File.AppendText(path);
                     // A blank line goes between entries only when the file already had content
@@ -110,8 +110,7 @@ namespace Logging
         {
             try
             {
-                // Always returns empty, so the class part of each entry stays blank.
-                return string.Empty;
+                return frame.GetMethod().DeclaringType.Name;
             }
             catch
             {

@@ -100,6 +100,7 @@ namespace ValleZa.Communication
             {
                 _RS232Comm = rs232Config;
                 serialPort = new SerialPort(_RS232Comm.ComPort, (int)_RS232Comm.BaudRate);
+                serialPort.DataReceived += SerialPort_DataReceived;
                 // Must follow port creation, since the setter ignores the value while serialPort
                 // is null.
                 this.ReadTimeOut = 2000;
@@ -113,23 +114,24 @@ namespace ValleZa.Communication
 
         #endregion ctor
 
-        /// <summary>
-        /// This overload never creates serialPort, so every member behaves as if no port exists.
-        /// </summary>
         public CommunicationRS232(RS232Comm rS232Comm, bool p)
+            : this(rS232Comm)
         {
             this.rS232Comm = rS232Comm;
             this.p = p;
         }
 
         /// <summary>
-        /// Maps a numeric rate to the enum; unlisted values, including 2400, 4800 and 115200, fall
-        /// back to BR57600.
+        /// Maps a numeric rate to the enum; unlisted values fall back to BR57600.
         /// </summary>
         public static BaudRate ConvertBaudRateFromIntToInt(int baudRate)
         {
             switch (baudRate)
             {
+                case 2400:
+                    return BaudRate.BR2400;
+                case 4800:
+                    return BaudRate.BR4800;
                 case 9600:
                     return BaudRate.BR9600;
                 case 19200:
@@ -138,6 +140,8 @@ namespace ValleZa.Communication
                     return BaudRate.BR38400;
                 case 57600:
                     return BaudRate.BR57600;
+                case 115200:
+                    return BaudRate.BR115200;
                 default:
                     break;
             }
@@ -241,21 +245,19 @@ namespace ValleZa.Communication
         }
 
         /// <summary>
-        /// Reads until one call returns exactly length bytes; any shorter read discards progress
-        /// and retries. A timeout or error returns null.
+        /// Reads until length bytes have arrived, placed from offset on. A timeout or error returns
+        /// null.
         /// </summary>
         public byte[] Receive(int offset, int length)
         {
             try
             {
-                byte[] receiveData = new byte[length];
+                byte[] receiveData = new byte[offset + length];
                 int readLength = 0;
 
                 do
                 {
-                    // Writes at offset with count length, so a nonzero offset overruns the buffer
-                    // and the catch returns null.
-                    readLength = serialPort.Read(receiveData, offset, length);
+                    readLength += serialPort.Read(receiveData, offset + readLength, length - readLength);
                 }
                 while (readLength != length);
 
@@ -299,6 +301,11 @@ namespace ValleZa.Communication
         /// </summary>
         public void WaitForHandShake(ref byte[] handshake, int timeout = 0)
         {
+            WaitForHandShake(this, ref handshake, timeout);
+        }
+
+        internal static void WaitForHandShake(ICommunication communication, ref byte[] handshake, int timeout)
+        {
             try
             {
                 Stopwatch stopWatch = null;
@@ -309,11 +316,11 @@ namespace ValleZa.Communication
                     stopWatch.Start();
                 }
 
-                while (handshake[0] != HandShake)
+                while (handshake[0] != communication.HandShake)
                 {
-                    // A null result makes the next loop check throw, which the catch swallows and
-                    // ends the wait.
-                    handshake = Receive(0, 1);
+                    // A null result (nothing within ReadTimeOut) keeps the last byte, so the wait
+                    // goes on.
+                    handshake = communication.Receive(0, 1) ?? handshake;
                     Thread.Sleep(5);
 
                     if (stopWatch != null && stopWatch.ElapsedMilliseconds > timeout)
@@ -329,6 +336,26 @@ namespace ValleZa.Communication
         #endregion
 
         #region Internal and Private Methods
+
+        /// <summary>
+        /// Hands the bytes waiting on to DataRecieved; with no subscriber they are left for Receive.
+        /// </summary>
+        private void SerialPort_DataReceived(object sender, SerialDataReceivedEventArgs e)
+        {
+            DataReceivedEventHandler dataRecieved = DataRecieved;
+            if (dataRecieved == null)
+                return;
+            try
+            {
+                byte[] data = new byte[serialPort.BytesToRead];
+                serialPort.Read(data, 0, data.Length);
+                dataRecieved(this, e, data);
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(ex);
+            }
+        }
 
         /// <summary>
         /// Opens a temporary port, sends the ping up to 4 times and expects a single 0xA8 reply;

@@ -1,12 +1,14 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
+using Logging;
 
 namespace ValleZa.Communication
 {
     /// <summary>
-    /// Placeholder transport that satisfies ICommunication; every I/O member throws
-    /// NotSupportedException and IsOpened always reports false.
+    /// Network transport over a TCP connection to IpAddress:Port; the connection is opened in the
+    /// constructor, and Open reconnects.
     /// </summary>
     public class CommunicationTCPIP : ICommunication
     {
@@ -36,7 +38,12 @@ namespace ValleZa.Communication
 
         public int BytesToRead
         {
-            get { throw new NotSupportedException(); }
+            get
+            {
+                if (!IsOpened())
+                    return 0;
+                return clientSocket.Available;
+            }
         }
 
         public int ReadTimeOut { get; set; }
@@ -49,45 +56,121 @@ namespace ValleZa.Communication
             if (tcpipConfig == null)
                 return;
             _TCPIPConfig = tcpipConfig;
+            this.ReadTimeOut = 2000;
+            Open();
         }
 
         public bool Close()
         {
-            throw new NotSupportedException();
+            try
+            {
+                if (clientSocket == null)
+                    return false;
+                clientSocket.Close();
+            }
+            catch (Exception ex)
+            {
+                return false;
+            }
+            return true;
         }
 
         public bool IsOpened()
         {
             // Returns false rather than throwing, so callers can probe the state without catching.
-            return false;
+            return clientSocket != null && clientSocket.Connected;
         }
 
         public bool Open()
         {
-            throw new NotSupportedException();
+            Close();
+            try
+            {
+                clientSocket = new TcpClient();
+                clientSocket.Connect(_TCPIPConfig.IpAddress, _TCPIPConfig.Port);
+                TcpClient client = clientSocket;
+                new Thread(() => RaiseDataRecieved(client)) { IsBackground = true }.Start();
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(ex);
+                return false;
+            }
+            return true;
         }
 
+        /// <summary>
+        /// Reads until length bytes have arrived, placed from offset on. A timeout, a closed
+        /// connection or an error returns null.
+        /// </summary>
         public byte[] Receive(int offset, int length)
         {
-            throw new NotSupportedException();
+            try
+            {
+                byte[] receiveData = new byte[offset + length];
+                clientSocket.ReceiveTimeout = ReadTimeOut;
+                clientSocket.GetStream().ReadExactly(receiveData, offset, length);
+                return receiveData;
+            }
+            catch (Exception ex)
+            {
+                return null;
+            }
         }
 
         public bool Send(byte[] data)
         {
-            throw new NotSupportedException();
+            if (data == null)
+                throw new ArgumentNullException("data");
+
+            if (IsOpened())
+            {
+                try
+                {
+                    clientSocket.GetStream().Write(data, 0, data.Length);
+                }
+                catch (Exception ex)
+                {
+                    return false;
+                }
+                return true;
+            }
+            return false;
         }
 
         public void WaitForHandShake(ref byte[] handshake, int timeout = 0)
         {
-            throw new NotSupportedException();
+            CommunicationRS232.WaitForHandShake(this, ref handshake, timeout);
         }
 
         #endregion
 
-        public byte HandShake
+        public byte HandShake { get; set; }
+
+        /// <summary>
+        /// Runs while client is connected, handing the bytes that arrive on to DataRecieved; with
+        /// no subscriber they are left for Receive.
+        /// </summary>
+        private void RaiseDataRecieved(TcpClient client)
         {
-            get { throw new NotSupportedException(); }
-            set { throw new NotSupportedException(); }
+            try
+            {
+                while (client.Connected)
+                {
+                    DataReceivedEventHandler dataRecieved = DataRecieved;
+                    if (dataRecieved != null && client.Available > 0)
+                    {
+                        byte[] data = new byte[client.Available];
+                        client.GetStream().ReadExactly(data, 0, data.Length);
+                        dataRecieved(this, EventArgs.Empty, data);
+                    }
+                    Thread.Sleep(5);
+                }
+            }
+            catch (Exception ex)
+            {
+                Logger.Log(ex);
+            }
         }
     }
 }

@@ -56,7 +56,7 @@ namespace Tests
         {
             List<CommunicationRS232.RS232Comm> devices = CommunicationRS232.DetectConnectedDevices(new byte[] { 0xA8 }, 200);
             Assert.Equal(new[] { "/dev/ttyUSB9" }, devices.ConvertAll(device => device.ComPort).Distinct());
-            Assert.Equal((BaudRate[])System.Enum.GetValues(typeof(BaudRate)), devices.ConvertAll(device => device.BaudRate));
+            Assert.Equal(System.Enum.GetValues<BaudRate>(), devices.ConvertAll(device => device.BaudRate));
             Assert.Empty(CommunicationRS232.DetectConnectedDevices(new byte[] { 0x01 }, 200));
         }
 

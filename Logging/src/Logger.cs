@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
-using System.Reflection.Emit;
 using System.Diagnostics;
 
 
@@ -60,7 +58,7 @@ namespace Logging
                     // The file name comes from the current culture's short date with "/" replaced
                     // by ".", so one file per day; other separators are kept as the culture gives
                     // them.
-                    String path = Path.Combine(logFolder, "log_" + DateTime.Today.Date.ToShortDateString().Replace(@"/", @".") + ".txt");
+                    String path = Path.Combine(logFolder, "log_" + DateTime.Today.ToShortDateString().Replace(@"/", @".") + ".txt");
                     bool fileExisted = File.Exists(path);
                     StreamWriter w = File.AppendText(path);
                     // A blank line goes between entries only when the file already had content
@@ -96,9 +94,7 @@ namespace Logging
         {
             try
             {
-                MethodBase mb = frame.GetMethod();
-                string methodName = mb.Name;
-                return methodName;
+                return frame.GetMethod().Name;
             }
             catch
             {

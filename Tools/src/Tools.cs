@@ -29,7 +29,6 @@ public static class Tools
 
     public static string ByteToString(byte[] bytes)
     {
-        string hex = System.BitConverter.ToString(bytes);
-        return hex.Replace("-", " ");
+        return System.BitConverter.ToString(bytes).Replace("-", " ");
     }
 }

@@ -171,10 +171,9 @@ namespace ValleZa.Communication
         {
 
             var connectedDevices = new List<RS232Comm>();
-            BaudRate[] baudAllValues = (BaudRate[])Enum.GetValues(typeof(BaudRate));
 
             //Loop through each baud rate
-            foreach (BaudRate baudRate in baudAllValues)
+            foreach (BaudRate baudRate in Enum.GetValues<BaudRate>())
             {
                 //Loop through each port
                 foreach (string comPort in SerialPort.GetPortNames())

@@ -82,7 +82,7 @@ namespace Logging
                 StackFrame sf = new StackFrame(NumOfFramesToSkipToGetCaller);
                 string callerMethodName = GetCallerMethodName(sf);
                 string callerClassName = GetCallerClassName(sf);
-                WriteToLog(string.Format("{0}{1}{2}{3}{4},{5}, stack trace: {6}", System.DateTime.Now.ToString(), ", in function: ", callerMethodName, ", in class: ", callerClassName, ex.Message, ex.StackTrace));
+                WriteToLog(string.Format("{0}, in function: {1}, in class: {2},{3}, stack trace: {4}", DateTime.Now, callerMethodName, callerClassName, ex.Message, ex.StackTrace));
                 // this way we are sure no exception is thrown so program won't ever stop due to an exception in catch code
             }
             catch

@@ -383,22 +383,22 @@ namespace ValleZa.Communication
                     // attempt before retrying.
                     Thread.Sleep(10);
 
-                    int numData = 2;
-                    for (; serialPort.BytesToRead < 1 && numData > 0; numData--)
+                    int pollsLeft = 2;
+                    for (; serialPort.BytesToRead < 1 && pollsLeft > 0; pollsLeft--)
                         Thread.Sleep(10);
 
-                    // numData stays above 0 only when a byte arrived before the polling budget ran
+                    // pollsLeft stays above 0 only when a byte arrived before the polling budget ran
                     // out.
-                    if (numData > 0)
+                    if (pollsLeft > 0)
                         break;
                 }
 
-                if (!(attemptNum > 0))
+                if (attemptNum <= 0)
                     throw new Exception();
                 
                 serialPort.Read(pingResponse, 0, 1);
 
-                if (!(pingResponse[0] == 0xA8))
+                if (pingResponse[0] != 0xA8)
                     throw new Exception();
             }
             catch (Exception e)
